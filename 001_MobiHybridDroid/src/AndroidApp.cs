@@ -2,8 +2,6 @@ using System;
 using Android.App;
 using Android.Content;
 using Android.Net;
-using Android.Net.Wifi;
-using Java.Net;
 using static Android.Net.ConnectivityManager;
 using MobiHybrid.Shared;
 using Android.OS;

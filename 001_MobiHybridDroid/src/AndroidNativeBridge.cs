@@ -1,7 +1,6 @@
 using System;
 using MobiHybrid.Shared;
 using Android.Webkit;
-using Org.Json;
 using Android.OS;
 using Newtonsoft.Json;
 using AppContext = MobiHybrid.Shared.AppContext;

@@ -1,6 +1,5 @@
 using Android.Webkit;
 using MobiHybrid.Shared;
-using static Android.Provider.UserDictionary;
 
 namespace MobiHybrid.Droid
 {

@@ -42,7 +42,7 @@ namespace MobiHybrid.Droid
         {
             base.OnReceivedError(view, errorCode, description, failingUrl);
             AppContext.Logger.Error("WebConsoleERROR", $"{errorCode}: {description} at {failingUrl}");
-            _container.NetworkStatusChanged(NetworkState.Offline);
+            _container.NetworkStatusChanged(NetworkState.Disconnected);
         }
 
         public override void OnLoadResource(Android.Webkit.WebView view, string url)
@@ -114,7 +114,7 @@ namespace MobiHybrid.Droid
         {
             if (httpResponse == null || httpResponse.Content == null)
             {
-                _container.NetworkStatusChanged(NetworkState.Offline);
+                _container.NetworkStatusChanged(NetworkState.Disconnected);
                 return new WebResourceResponse("text/html", "UTF-8", Android.App.Application.Context.Assets.Open("Content/spa/fail.html"));
             }
 

@@ -8,7 +8,6 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Runtime;
 using Android.Support.V4.Content;
@@ -36,10 +35,11 @@ using Evsanix.DataCapture.Core.UI.Viewfinder;
 using Evsanix.DataCapture.Text.Capture;
 using Evsanix.DataCapture.Text.Data;
 using Evsanix.DataCapture.Text.UI;
+using AppContext = MobiHybrid.Shared.AppContext;
 
 namespace MobiHybrid.Droid
 {
-    [Activity(Label = "IB", Icon = "@drawable/ic_launcher", Theme = "@android:style/Theme.NoTitleBar", ScreenOrientation = ScreenOrientation.Portrait)]
+    [Activity(Label = "IB", Icon = "@drawable/ic_launcher", Theme = "@android:style/Theme.NoTitleBar", ScreenOrientation = ScreenOrientation.Portrait, MainLauncher = true)]
     public class MainActivity : Activity, IBarcodeCaptureListener, ITextCaptureListener
     {
 		private ScannerState currentScannerState = ScannerState.Active;
@@ -397,7 +397,7 @@ namespace MobiHybrid.Droid
             // so the outage screen is shown instead of reloading login.
             if (CurrentAppMode == AppMode.Login)
             {
-                NetworkStatusChanged(NetworkState.NetworkUnreachable);
+                NetworkStatusChanged(NetworkState.Disconnected);
             }
             else
             {
@@ -414,7 +414,7 @@ namespace MobiHybrid.Droid
             AppContext.Logger.Trace("MainActivity", "AuthManager_LoggedOutEvent");
             // While the network is unreachable a logout is ignored, so LastPage is kept and the
             // user returns to it after reconnecting.
-            if (AppContext.Network.State == NetworkState.NetworkUnreachable) return;
+            if (AppContext.Network.State == NetworkState.Disconnected) return;
 
             // Clearing LastPage and persisting it means the next customer selection does not
             // restore a page from the previous session.
@@ -434,7 +434,7 @@ namespace MobiHybrid.Droid
                 HideOverlay();
                 CustomTimers.StopTimer(TimerType.WebUiLoad);
             }
-            if (AppContext.Network.State == NetworkState.NetworkUnreachable)
+            if (AppContext.Network.State == NetworkState.Disconnected)
             {
                 NetworkStatusChanged(AppContext.Network.State);
             }
@@ -473,7 +473,7 @@ namespace MobiHybrid.Droid
             AppContext.Logger.Trace("MainActivity", $"Network_AttemptReconnect: State: {AppContext.Network.State.ToString()}");
             // A reconnect is only tried when the network is reachable again; otherwise the outage
             // screen stays.
-            if (AppContext.Network.State != NetworkState.NetworkUnreachable)
+            if (AppContext.Network.State != NetworkState.Disconnected)
             {
                 Reconnect();
             }
@@ -813,10 +813,10 @@ namespace MobiHybrid.Droid
         {
             AppContext.Logger.Trace("MainActivity", "OpenWebUi");
             CurrentAppMode = AppMode.WebUi;
-            if (AppContext.Network.State == NetworkState.NetworkUnreachable)
+            if (AppContext.Network.State == NetworkState.Disconnected)
             {
                 AppContext.Logger.Info("MainActivity", $"OpenWebUi - Network Disconnected");
-                NetworkStatusChanged(NetworkState.NetworkUnreachable);
+                NetworkStatusChanged(NetworkState.Disconnected);
                 return;
             }
 
@@ -842,10 +842,10 @@ namespace MobiHybrid.Droid
         {
             AppContext.Logger.Trace("MainActivity", $"OpenLogin: {AppContext.AuthManager.LoginStartPage}");
             CurrentAppMode = AppMode.Login;
-            if (AppContext.Network.State == NetworkState.NetworkUnreachable)
+            if (AppContext.Network.State == NetworkState.Disconnected)
             {
                 AppContext.Logger.Warn("MainActivity", $"OpenLogin - Network Disconnected");
-                NetworkStatusChanged(NetworkState.NetworkUnreachable);
+                NetworkStatusChanged(NetworkState.Disconnected);
                 return;
             }
 
@@ -878,7 +878,7 @@ namespace MobiHybrid.Droid
         public void NetworkStatusChanged(NetworkState state)
         {
             AppContext.Logger.Trace("MainActivity", $"NetworkStatusChanged: {state}");
-            if (state == NetworkState.NetworkUnreachable)
+            if (state == NetworkState.Disconnected)
             {
                 // Stopping every timer here keeps the web UI load timeout from firing while
                 // offline and sending the user to login.
@@ -1268,7 +1268,7 @@ namespace MobiHybrid.Droid
 			_networkOutage = inflater.Inflate(Resource.Layout.network_outage, _mainLayout);
             _networkOutage.FindViewById<Button>(Resource.Id.netadjustbt).Click += ((o, e) => {
                 // The retry button does nothing while the network is still unreachable.
-                if (AppContext.Network.State != NetworkState.NetworkUnreachable)
+                if (AppContext.Network.State != NetworkState.Disconnected)
                 {
                     AppContext.Network.Reconnect();
                 }

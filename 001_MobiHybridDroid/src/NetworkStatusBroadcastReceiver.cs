@@ -3,6 +3,7 @@ using Android.Content;
 using Android.Net;
 using Android.App;
 using MobiHybrid.Shared;
+using AppContext = MobiHybrid.Shared.AppContext;
 
 namespace MobiHybrid.Droid
 {
@@ -21,18 +22,18 @@ namespace MobiHybrid.Droid
 
         private NetworkState GetNetworkState()
         {
-            NetworkState state = NetworkState.Offline;
+            NetworkState state = NetworkState.Disconnected;
             ConnectivityManager cm = (ConnectivityManager)Application.Context.GetSystemService(Context.ConnectivityService);
             NetworkInfo activeNetwork = cm.ActiveNetworkInfo;
             // No active network, or one neither connected nor connecting, counts as offline.
             if (activeNetwork != null && activeNetwork.IsConnectedOrConnecting)
             {
                 // Any connected type other than Wi-Fi, such as Ethernet, is reported as mobile.
-                state = activeNetwork.Type == ConnectivityType.Wifi ? NetworkState.Wifi : NetworkState.Mobile;
+                state = activeNetwork.Type == ConnectivityType.Wifi ? NetworkState.ConnectedWifi : NetworkState.ConnectedData;
             }
             else
             {
-                state = NetworkState.Offline;
+                state = NetworkState.Disconnected;
             }
             return state;
         }

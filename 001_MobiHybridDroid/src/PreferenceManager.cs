@@ -8,8 +8,7 @@ using Android.Widget;
 using Java.IO;
 using Android.Support.V4.Content;
 using MobiHybrid.Shared;
-using Java.Nio;
-using Java.Nio.FileNio;
+using AppContext = MobiHybrid.Shared.AppContext;
 
 
 namespace MobiHybrid.Droid

@@ -61,7 +61,7 @@ namespace MobiHybrid.Shared
             }
         }
 
-        public void ShowLoading(string message)
+        public void ShowLoading(string message = null)
         {
             if (ShowLoadingEvent != null)
             {

@@ -1,0 +1,350 @@
+// Stand-in for the scanner SDK's Core API (capture context, camera, geometry, areas, views,
+// viewfinders, styles, feedback, time and type conversion), as the app and 003 call it; what is
+// set is kept and reads back. Licence: the context keeps the key, but the stand-in accepts no key
+// and never processes camera frames, so nothing is ever recognised from the camera.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Runtime;
+using Evsanix.DataCapture.Core.Capture;
+using Evsanix.DataCapture.Core.Common.Geometry;
+using Evsanix.DataCapture.Core.Source;
+using Evsanix.DataCapture.Core.UI.Overlay;
+
+namespace Evsanix.DataCapture.Core.Capture
+{
+    public interface IDataCaptureMode : IJavaObject
+    {
+    }
+
+    public sealed class DataCaptureContext : Java.Lang.Object
+    {
+        DataCaptureContext(string licenseKey)
+        {
+            LicenseKey = licenseKey;
+        }
+
+        public string LicenseKey { get; }
+        public Camera FrameSource { get; private set; }
+
+        public static DataCaptureContext ForLicenseKey(string licenseKey) => new DataCaptureContext(licenseKey);
+
+        public Task SetFrameSourceAsync(Camera frameSource)
+        {
+            FrameSource = frameSource;
+            return Task.CompletedTask;
+        }
+    }
+}
+
+namespace Evsanix.DataCapture.Core.Source
+{
+    public enum FrameSourceState
+    {
+        Off,
+        On,
+    }
+
+    public enum TorchState
+    {
+        Off,
+        On,
+    }
+
+    public sealed class CameraSettings : Java.Lang.Object
+    {
+    }
+
+    /// <summary>The device's one camera.</summary>
+    public sealed class Camera
+    {
+        static readonly Camera Device = new Camera();
+
+        Camera()
+        {
+        }
+
+        public CameraSettings Settings { get; private set; }
+        public FrameSourceState DesiredState { get; private set; }
+        public bool TorchAvailable => true;
+        public TorchState DesiredTorchState { get; set; }
+
+        public static Camera GetDefaultCamera() => Device;
+
+        public Task ApplySettingsAsync(CameraSettings settings)
+        {
+            Settings = settings;
+            return Task.CompletedTask;
+        }
+
+        public Task<bool> SwitchToDesiredStateAsync(FrameSourceState state)
+        {
+            DesiredState = state;
+            return Task.FromResult(true);
+        }
+    }
+}
+
+namespace Evsanix.DataCapture.Core.Common.Geometry
+{
+    public enum MeasureUnit
+    {
+        Pixel,
+        Dip,
+        Fraction,
+    }
+
+    public sealed class FloatWithUnit
+    {
+        public FloatWithUnit(float value, MeasureUnit unit)
+        {
+            Value = value;
+            Unit = unit;
+        }
+
+        public float Value { get; }
+        public MeasureUnit Unit { get; }
+    }
+
+    public sealed class SizeWithUnit
+    {
+        public SizeWithUnit(FloatWithUnit width, FloatWithUnit height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public FloatWithUnit Width { get; }
+        public FloatWithUnit Height { get; }
+    }
+
+    public sealed class PointWithUnit : Java.Lang.Object
+    {
+        public PointWithUnit(FloatWithUnit x, FloatWithUnit y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        public FloatWithUnit X { get; }
+        public FloatWithUnit Y { get; }
+    }
+
+    public sealed class Quadrilateral : Java.Lang.Object
+    {
+    }
+}
+
+namespace Evsanix.DataCapture.Core.Area
+{
+    public interface ILocationSelection : IJavaObject
+    {
+    }
+
+    public sealed class RectangularLocationSelection : Java.Lang.Object, ILocationSelection
+    {
+        RectangularLocationSelection(SizeWithUnit size)
+        {
+            Size = size;
+        }
+
+        public SizeWithUnit Size { get; }
+
+        public static RectangularLocationSelection Create(SizeWithUnit size) => new RectangularLocationSelection(size);
+    }
+}
+
+namespace Evsanix.DataCapture.Core.Data
+{
+    public interface IFrameData : IJavaObject
+    {
+    }
+}
+
+namespace Evsanix.DataCapture.Core.UI
+{
+    public sealed class DataCaptureView : Android.Widget.FrameLayout
+    {
+        readonly List<IDataCaptureOverlay> overlays = new List<IDataCaptureOverlay>();
+
+        DataCaptureView(Context context) : base(context)
+        {
+        }
+
+        public IReadOnlyList<IDataCaptureOverlay> Overlays => overlays;
+
+        public static DataCaptureView Create(Context context, DataCaptureContext dataCaptureContext) => new DataCaptureView(context);
+
+        public void AddOverlay(IDataCaptureOverlay overlay)
+        {
+            if (!overlays.Contains(overlay))
+            {
+                overlays.Add(overlay);
+            }
+        }
+
+        public void RemoveOverlay(IDataCaptureOverlay overlay)
+        {
+            overlays.Remove(overlay);
+        }
+    }
+}
+
+namespace Evsanix.DataCapture.Core.UI.Overlay
+{
+    public interface IDataCaptureOverlay : IJavaObject
+    {
+    }
+}
+
+namespace Evsanix.DataCapture.Core.UI.Viewfinder
+{
+    public interface IViewfinder : IJavaObject
+    {
+    }
+
+    public sealed class SpotlightViewfinder : Java.Lang.Object, IViewfinder
+    {
+        SpotlightViewfinder()
+        {
+        }
+
+        public SizeWithUnit Size { get; private set; }
+        public int EnabledBorderColor { get; set; }
+        public int DisabledBorderColor { get; set; }
+
+        public static SpotlightViewfinder Create() => new SpotlightViewfinder();
+
+        public void SetSize(SizeWithUnit size)
+        {
+            Size = size;
+        }
+    }
+}
+
+namespace Evsanix.DataCapture.Core.UI.Style
+{
+    public sealed class Brush : Java.Lang.Object
+    {
+        public Brush(int fillColor, int strokeColor, float strokeWidth)
+        {
+            FillColor = fillColor;
+            StrokeColor = strokeColor;
+            StrokeWidth = strokeWidth;
+        }
+
+        public int FillColor { get; }
+        public int StrokeColor { get; }
+        public float StrokeWidth { get; }
+    }
+}
+
+namespace Evsanix.DataCapture.Core.Common
+{
+    public sealed class Direction : Java.Lang.Object
+    {
+        readonly string name;
+
+        Direction(string name)
+        {
+            this.name = name;
+        }
+
+        public static Direction LeftToRight { get; } = new Direction("LeftToRight");
+        public static Direction RightToLeft { get; } = new Direction("RightToLeft");
+        public static Direction TopToBottom { get; } = new Direction("TopToBottom");
+        public static Direction BottomToTop { get; } = new Direction("BottomToTop");
+
+        public override string ToString() => name;
+    }
+}
+
+namespace Evsanix.DataCapture.Core.Common.Feedback
+{
+    public sealed class Feedback : Java.Lang.Object
+    {
+    }
+}
+
+namespace Com.Evsanix.Datacapture.Core.Internal.Sdk.Time
+{
+    public sealed class TimeInterval : Java.Lang.Object
+    {
+        readonly float seconds;
+
+        TimeInterval(float seconds)
+        {
+            this.seconds = seconds;
+        }
+
+        public static TimeInterval Seconds(float seconds) => new TimeInterval(seconds);
+
+        public float AsSeconds() => seconds;
+    }
+}
+
+namespace Evsanix.DataCapture.Core.Additions
+{
+    public sealed class Runnable : Java.Lang.Object, Java.Lang.IRunnable
+    {
+        readonly Action action;
+
+        public Runnable(Action action)
+        {
+            this.action = action;
+        }
+
+        public void Run() => action();
+    }
+}
+
+namespace Evsanix.DataCapture.Core.Additions.Internal
+{
+    public static class AndroidTypeConversion
+    {
+        public static Java.Lang.Object ConvertToNative(object value)
+        {
+            switch (value)
+            {
+                case int i: return new Java.Lang.Integer(i);
+                case long l: return new Java.Lang.Long(l);
+                case float f: return new Java.Lang.Float(f);
+                case double d: return new Java.Lang.Double(d);
+                case bool b: return new Java.Lang.Boolean(b);
+                case string s: return new Java.Lang.String(s);
+                default: throw new ArgumentException($"No Java type for {value?.GetType().Name}.", nameof(value));
+            }
+        }
+
+        public static T ConvertFromNative<T>(Java.Lang.Object value)
+        {
+            if (!TryConvertFromNative(value, out T result))
+            {
+                throw new InvalidCastException($"{value?.GetType().Name} is not a {typeof(T).Name}.");
+            }
+            return result;
+        }
+
+        public static bool TryConvertFromNative<T>(Java.Lang.Object value, out T result)
+        {
+            object plain = value switch
+            {
+                Java.Lang.Integer i => i.IntValue(),
+                Java.Lang.Long l => l.LongValue(),
+                Java.Lang.Float f => f.FloatValue(),
+                Java.Lang.Double d => d.DoubleValue(),
+                Java.Lang.Boolean b => b.BooleanValue(),
+                Java.Lang.String s => s.ToString(),
+                _ => value,
+            };
+            if (plain is T t)
+            {
+                result = t;
+                return true;
+            }
+            result = default(T);
+            return false;
+        }
+    }
+}
