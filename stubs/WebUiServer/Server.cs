@@ -79,6 +79,9 @@ namespace WebUiServer
                 });
 
             res.Headers["X-IB-Build-Version"] = Build;
+            // The portal's session cookie, which the web view keeps and the app's own downloads send back.
+            if (req.Headers["Cookie"] == null)
+                res.Headers["Set-Cookie"] = "PortalSession=" + Guid.NewGuid().ToString("N") + "; Path=/";
             var file = System.IO.Path.GetFullPath(System.IO.Path.Combine(_root, Uri.UnescapeDataString(path).TrimStart('/')));
             byte[] data;
             if (file.StartsWith(_root + System.IO.Path.DirectorySeparatorChar, StringComparison.Ordinal) && File.Exists(file))

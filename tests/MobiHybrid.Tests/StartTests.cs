@@ -1,20 +1,77 @@
+using System.Collections;
+using System.IO;
 using System.Linq;
 using Android.Runtime;
+using MobiHybrid.Droid;
 using Xunit;
+using AppContext = MobiHybrid.Shared.AppContext;
 
 namespace MobiHybrid.Tests
 {
     public class StartTests
     {
+        static string Prefs(TestApp app) => File.ReadAllText(Path.Combine(app.DataDir, "shared_prefs", "MainActivity.xml"));
+
         [Fact]
         public void StartOpensTheLoginPageWithTheNativeVersionHeader()
         {
             using var app = new TestApp();
-            Assert.Contains("PAGE: " + TestApp.Portal + "login.html", Device.Screen);
+            Assert.Equal("PAGE: " + TestApp.Portal + "login.html", Device.Screen.First(l => l.StartsWith("PAGE: ")));
             lock (app.Server.Requests)
             {
                 Assert.Equal("Android 1.0", app.Server.Requests.Single(r => r.Path == "/login.html").NativeVersion);
             }
+        }
+
+        [Fact]
+        public void AStoredWebUiBaseOpensTheWebUiOnlyWithALoginCookie()
+        {
+            using var app = new TestApp();
+            app.LogIn();
+            app.Run("restart");
+            Assert.EndsWith("login.html", Device.Screen.Last(l => l.StartsWith("PAGE: ")));
+
+            app.Run("cookie http://127.0.0.1:5080/webui/ LoginToken=abc", "restart");
+            Assert.EndsWith("start.html", Device.Screen.Last(l => l.StartsWith("PAGE: ")));
+            Assert.Contains("HUD: Logging in...", Device.Screen);
+        }
+
+        [Fact]
+        public void BackSendsNativeBackButtonInTheWebUiAndLeavesFromLogin()
+        {
+            using var app = new TestApp();
+            app.LogIn();
+            var mark = app.Mark();
+            app.Run("back");
+            Assert.Contains("\"Command\":\"NativeBackButton\"", Assert.Single(app.ReceivedSince(mark)));
+            Assert.False(app.Activity.IsFinishing);
+
+            app.Send("Auth", new { action = "logout" });
+            app.Run("back");
+            Assert.True(app.Activity.IsDestroyed);
+        }
+
+        [Fact]
+        public void PauseSavesTheLastPageAndResumeRestoresItAcrossARestart()
+        {
+            using var app = new TestApp();
+            app.LogIn();
+            app.Send("Ui", new { action = "statechange", state = TestApp.Portal + "webui/#/orders" });
+            app.Run("pause");
+            Assert.Contains("webui/#/orders", Prefs(app));
+
+            AppContext.WebUIManager.LastPage = "";
+            app.Run("resume");
+            Assert.Equal(TestApp.Portal + "webui/#/orders", AppContext.WebUIManager.LastPage);
+
+            app.Run("destroy");
+            var timers = (IDictionary)typeof(CustomTimers).GetField("_timers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            Assert.Empty(timers);
+
+            app.Run("restart");
+            var mark = app.Mark();
+            app.Send("Auth", new { action = "customerselected" });
+            Assert.Contains("webui/#/orders", Assert.Single(app.ReceivedSince(mark)));
         }
     }
 }
