@@ -76,6 +76,11 @@ namespace AndroidHost
         {
             var words = line.Trim().Split(' ', 2);
             var arg = words.Length > 1 ? words[1].Trim() : "";
+            if (Activity.IsDestroyed && words[0] != "restart")
+            {
+                Device.Print("The app is closed: restart starts it again.");
+                return;
+            }
             switch (words[0])
             {
                 case "request":
