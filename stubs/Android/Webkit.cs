@@ -207,12 +207,13 @@ namespace Android.Webkit
                 Device.Print($"  {url} <- {(int)response.StatusCode} {response.Content.Headers.ContentType}, {body.Length} chars");
                 return body;
             }
-            catch (AggregateException e)
+            catch (Exception e) when (e is AggregateException || e is InvalidOperationException)
             {
-                Device.Print($"  {url} <- failed: {e.InnerException?.Message}");
+                var error = (e.InnerException ?? e).Message;
+                Device.Print($"  {url} <- failed: {error}");
                 if (mainFrame)
                 {
-                    client.OnReceivedError(this, ClientError.Connect, e.InnerException?.Message, url);
+                    client.OnReceivedError(this, ClientError.Connect, error, url);
                 }
                 return null;
             }

@@ -56,10 +56,11 @@ namespace Evsanix.DataCapture.Core.Source
     {
     }
 
-    /// <summary>The device's one camera.</summary>
+    /// <summary>The device's one camera; the device shows when it and its torch go on or off.</summary>
     public sealed class Camera
     {
         static readonly Camera Device = new Camera();
+        TorchState torch;
 
         Camera()
         {
@@ -68,7 +69,15 @@ namespace Evsanix.DataCapture.Core.Source
         public CameraSettings Settings { get; private set; }
         public FrameSourceState DesiredState { get; private set; }
         public bool TorchAvailable => true;
-        public TorchState DesiredTorchState { get; set; }
+        public TorchState DesiredTorchState
+        {
+            get => torch;
+            set
+            {
+                torch = value;
+                Android.Runtime.Device.Print("TORCH: " + value.ToString().ToLowerInvariant());
+            }
+        }
 
         public static Camera GetDefaultCamera() => Device;
 
@@ -81,6 +90,7 @@ namespace Evsanix.DataCapture.Core.Source
         public Task<bool> SwitchToDesiredStateAsync(FrameSourceState state)
         {
             DesiredState = state;
+            Android.Runtime.Device.Print("CAMERA: " + state.ToString().ToLowerInvariant());
             return Task.FromResult(true);
         }
     }
