@@ -33,7 +33,6 @@ namespace Android.Runtime
         public static HashSet<string> ProviderAuthorities { get; } = new HashSet<string>();
         public static NetworkKind Network { get; private set; } = NetworkKind.Wifi;
         public static TextWriter Out { get; set; }
-        public static Android.App.Activity Activity { get; set; }
 
         /// <summary>A new device: an empty app-data folder, wifi on, nothing granted, nothing on screen.</summary>
         public static void Reset(string dataDir)

@@ -58,7 +58,6 @@ namespace AndroidHost
             Application.Context = App;
             App.OnCreate();
             Activity = (Activity)Activator.CreateInstance(types.Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true));
-            Device.Activity = Activity;
             Activity.PerformCreate();
             Activity.PerformStart();
             Activity.PerformResume();
