@@ -3,7 +3,7 @@
 # Options after the script name go to the device (an app path, --data <folder>).
 set -euo pipefail
 cd "$(dirname "$0")/.."
-dotnet build MobiHybrid.sln -v quiet -nologo
+dotnet build MobiHybrid.sln -v quiet -nologo -clp:ErrorsOnly
 dotnet stubs/WebUiServer/bin/Debug/net10.0/WebUiServer.dll --port 5080 --build "${BUILD:-1}" < /dev/null &
 server=$!
 trap 'kill $server' EXIT

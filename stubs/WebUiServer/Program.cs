@@ -1,3 +1,4 @@
+// Starts the portal server stand-in (Server.cs) from the command line.
 using System;
 using System.IO;
 using System.Threading;
