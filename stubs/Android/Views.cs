@@ -33,7 +33,6 @@ namespace Android.Views
     {
         Visible = 0,
         Invisible = 4,
-        Gone = 8,
     }
 
     public class Display : Java.Lang.Object
@@ -50,10 +49,8 @@ namespace Android.Views
 
         public View(Context context)
         {
-            Context = context;
         }
 
-        public Context Context { get; }
         public int Id { get; set; }
         public ViewStates Visibility { get; set; }
         public ViewGroup Parent { get; internal set; }
@@ -112,7 +109,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
             {
@@ -219,7 +215,6 @@ namespace Android.Widget
 
     public enum ToastLength
     {
-        Short = 0,
         Long = 1,
     }
 

@@ -27,7 +27,6 @@ namespace Android.Webkit
 
     public enum ClientError
     {
-        Unknown = -1,
         Connect = -6,
     }
 
