@@ -41,7 +41,6 @@ namespace Android.Runtime
             {
                 screen.Clear();
             }
-            receivers.Clear();
             granted.Clear();
             pendingPermission = null;
             Network = NetworkKind.Wifi;

@@ -1,7 +1,5 @@
-using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Android.Runtime;
 using MobiHybrid.Droid;
 using Newtonsoft.Json.Linq;
@@ -12,11 +10,8 @@ namespace MobiHybrid.Tests
 {
     public class HttpJobTests
     {
-        static IDictionary Timers() =>
-            (IDictionary)typeof(CustomTimers).GetField("_timers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
         /// <summary>Lets the 60 s web UI load timer run out now.</summary>
-        static void RunOutLoadTimer() => ((System.Timers.Timer)Timers()[TimerType.WebUiLoad]).Interval = 1;
+        static void RunOutLoadTimer() => ((System.Timers.Timer)TestApp.Timers()[TimerType.WebUiLoad]).Interval = 1;
 
         static WebUiServer.ServedRequest[] Served(TestApp app, string path)
         {
@@ -39,7 +34,7 @@ namespace MobiHybrid.Tests
             Assert.Contains("PAGE: " + TestApp.Portal + "start.html", app.ScreenSince(mark));
             Assert.Equal("Android 1.0", Assert.Single(Served(app, "/start.html")).NativeVersion);
             Assert.Equal("7", AppContext.WebUIManager.BuildVersion);
-            Assert.True(Timers().Contains(TimerType.WebUiLoad));
+            Assert.True(TestApp.Timers().Contains(TimerType.WebUiLoad));
 
             mark = app.Mark();
             app.Send("AppReady", new { buildVersion = "7" });
@@ -47,10 +42,10 @@ namespace MobiHybrid.Tests
             var received = app.ReceivedSince(mark);
             Assert.Contains("{\"Data\":{\"username\":\"ann@example.com\",\"password\":\"secret\"},\"Command\":\"NativeLogin\"}", received[0]);
             Assert.Contains("\"Command\":\"AutoLogin\"", received[1]);
-            Assert.False(Timers().Contains(TimerType.WebUiLoad));
+            Assert.False(TestApp.Timers().Contains(TimerType.WebUiLoad));
 
             app.Send("Auth", new { action = "loggedin" });
-            Assert.Contains("127.0.0.1:5080/webui/", File.ReadAllText(Path.Combine(app.DataDir, "shared_prefs", "MainActivity.xml")));
+            Assert.Contains("127.0.0.1:5080/webui/", app.Prefs);
             app.Send("Ui", new { action = "statechange", state = TestApp.Portal + "webui/#/orders" });
             mark = app.Mark();
             app.Send("Auth", new { action = "customerselected" });

@@ -30,7 +30,7 @@ namespace MobiHybrid.Tests
             app.Send("Auth", new { action = "logout" });
             Assert.Equal(TestApp.Portal + "login.html", LastPage(app));
             Assert.Equal("", AppContext.WebUIManager.LastPage);
-            Assert.Contains("<string name=\"webui-lastpage-url\"></string>", File.ReadAllText(Path.Combine(app.DataDir, "shared_prefs", "MainActivity.xml")));
+            Assert.Contains("<string name=\"webui-lastpage-url\"></string>", app.Prefs);
 
             app.LogIn();
             app.Send("Auth", new { action = "showLogin" });
@@ -63,7 +63,7 @@ namespace MobiHybrid.Tests
 
             app.Send("Ui", new { action = "statechange", state = TestApp.Portal + "webui/#/stock" });
             app.Run("pause");
-            Assert.Contains("webui/#/stock", File.ReadAllText(Path.Combine(app.DataDir, "shared_prefs", "MainActivity.xml")));
+            Assert.Contains("webui/#/stock", app.Prefs);
             app.Run("resume");
 
             app.Send("Ui", new { action = "close" });

@@ -1,8 +1,5 @@
-using System.Collections;
-using System.IO;
 using System.Linq;
 using Android.Runtime;
-using MobiHybrid.Droid;
 using Xunit;
 using AppContext = MobiHybrid.Shared.AppContext;
 
@@ -10,8 +7,6 @@ namespace MobiHybrid.Tests
 {
     public class StartTests
     {
-        static string Prefs(TestApp app) => File.ReadAllText(Path.Combine(app.DataDir, "shared_prefs", "MainActivity.xml"));
-
         [Fact]
         public void StartOpensTheLoginPageWithTheNativeVersionHeader()
         {
@@ -58,15 +53,14 @@ namespace MobiHybrid.Tests
             app.LogIn();
             app.Send("Ui", new { action = "statechange", state = TestApp.Portal + "webui/#/orders" });
             app.Run("pause");
-            Assert.Contains("webui/#/orders", Prefs(app));
+            Assert.Contains("webui/#/orders", app.Prefs);
 
             AppContext.WebUIManager.LastPage = "";
             app.Run("resume");
             Assert.Equal(TestApp.Portal + "webui/#/orders", AppContext.WebUIManager.LastPage);
 
             app.Run("destroy");
-            var timers = (IDictionary)typeof(CustomTimers).GetField("_timers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-            Assert.Empty(timers);
+            Assert.Empty(TestApp.Timers());
 
             app.Run("restart");
             var mark = app.Mark();

@@ -62,6 +62,13 @@ namespace MobiHybrid.Tests
 
         public string LastFront => Device.Screen.Last(l => l.StartsWith("FRONT: "));
 
+        /// <summary>The activity's saved preferences file.</summary>
+        public string Prefs => File.ReadAllText(Path.Combine(dataDir, "shared_prefs", "MainActivity.xml"));
+
+        /// <summary>The timers CustomTimers keeps running, by type.</summary>
+        public static System.Collections.IDictionary Timers() => (System.Collections.IDictionary)typeof(CustomTimers)
+            .GetField("_timers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
         public T Field<T>(string name) =>
             (T)typeof(MainActivity).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Activity);
 
