@@ -268,10 +268,8 @@ namespace Android.Content
         public string Action { get; }
         public Android.Net.Uri Data { get; private set; }
         public string Type { get; private set; }
-        public ActivityFlags Flags { get; private set; }
-
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
+        public Intent AddFlags(ActivityFlags flags) => this;
+        public Intent SetFlags(ActivityFlags flags) => this;
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
@@ -466,15 +464,35 @@ namespace Android.Support.V4.Content
 {
     public class FileProvider : Java.Lang.Object
     {
-        /// <summary>A content:// URI for a file of the app, for an authority the manifest declares.</summary>
+        /// <summary>The app-data folder each kind of shared root in a paths resource stands for.</summary>
+        static readonly Dictionary<string, string> Roots = new Dictionary<string, string>
+        {
+            ["cache-path"] = "cache",
+            ["external-path"] = "sdcard",
+            ["external-files-path"] = Path.Combine("external", "files"),
+        };
+
+        /// <summary>
+        /// A content:// URI for a file under one of the shared folders that the paths resource of a
+        /// provider in the manifest names: content://authority/name/path-under-that-folder.
+        /// </summary>
         public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
         {
-            if (!Device.ProviderAuthorities.Contains(authority))
+            if (!Device.ProviderPaths.TryGetValue(authority, out var paths) || paths == null)
             {
-                throw new Java.Lang.Exception("Couldn't find meta-data for provider with authority " + authority);
+                throw new Java.Lang.IllegalArgumentException("Couldn't find meta-data for provider with authority " + authority);
             }
-            var relative = Path.GetRelativePath(Device.DataDir, file.AbsolutePath).Replace('\\', '/');
-            return Android.Net.Uri.Parse($"content://{authority}/{relative}");
+            var xml = XDocument.Load(Path.Combine(Device.AppDir, "Resources", "xml", paths.Substring(paths.IndexOf('/') + 1) + ".xml"));
+            foreach (var shared in xml.Root.Elements().Where(e => Roots.ContainsKey(e.Name.LocalName)))
+            {
+                var root = Path.Combine(Device.DataDir, Roots[shared.Name.LocalName], (string)shared.Attribute("path") ?? "");
+                var relative = Path.GetRelativePath(root, file.AbsolutePath);
+                if (!relative.StartsWith("..") && !Path.IsPathRooted(relative))
+                {
+                    return Android.Net.Uri.Parse($"content://{authority}/{(string)shared.Attribute("name")}/{relative.Replace('\\', '/')}");
+                }
+            }
+            throw new Java.Lang.IllegalArgumentException("Failed to find configured root that contains " + file.AbsolutePath);
         }
     }
 }

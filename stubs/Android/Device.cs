@@ -1,11 +1,13 @@
 // Stand-in for the Android device as the platform classes see it: the installed app's manifest and
-// files, one app-data folder, the network, granted permissions, the apps that take intents, and a
-// screen that prints what a person would see.
+// files, one app-data folder, the network, granted permissions, the apps that take intents, the UI
+// thread and the work started from it on other threads, and a screen that prints what a person
+// would see.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Android.Content;
 
 namespace Android.Runtime
@@ -22,6 +24,8 @@ namespace Android.Runtime
         static readonly List<string> screen = new List<string>();
         static readonly List<KeyValuePair<BroadcastReceiver, IntentFilter>> receivers = new List<KeyValuePair<BroadcastReceiver, IntentFilter>>();
         static readonly HashSet<string> granted = new HashSet<string>();
+        static readonly object uiThread = new object();
+        static readonly List<Task> started = new List<Task>();
         static Action<bool> pendingPermission;
 
         public static string DataDir { get; private set; }
@@ -30,7 +34,8 @@ namespace Android.Runtime
         public static string PackageName { get; set; }
         public static string VersionName { get; set; }
         public static Dictionary<string, string> MetaData { get; } = new Dictionary<string, string>();
-        public static HashSet<string> ProviderAuthorities { get; } = new HashSet<string>();
+        /// <summary>Each FileProvider authority the manifest declares, with its paths resource (@xml/name).</summary>
+        public static Dictionary<string, string> ProviderPaths { get; } = new Dictionary<string, string>();
         public static NetworkKind Network { get; private set; } = NetworkKind.Wifi;
         public static TextWriter Out { get; set; }
 
@@ -45,7 +50,7 @@ namespace Android.Runtime
             pendingPermission = null;
             Network = NetworkKind.Wifi;
             MetaData.Clear();
-            ProviderAuthorities.Clear();
+            ProviderPaths.Clear();
             Android.Webkit.CookieManager.Instance.RemoveAllCookie();
             DataDir = dataDir;
             Directory.CreateDirectory(dataDir);
@@ -57,6 +62,43 @@ namespace Android.Runtime
             App = app;
             AppDir = Path.GetDirectoryName(app.Location);
             receivers.Clear();
+        }
+
+        /// <summary>Runs UI work: a person's input, and what it starts on the UI thread, one piece at a time.</summary>
+        public static void OnUiThread(Action work)
+        {
+            lock (uiThread)
+            {
+                work();
+            }
+        }
+
+        /// <summary>Starts work on another thread that reaches the app once the UI work now running is done.</summary>
+        internal static void Later(Action work)
+        {
+            lock (started)
+            {
+                started.Add(Task.Run(() => OnUiThread(work)));
+            }
+        }
+
+        /// <summary>Waits, off the UI thread, until the work started on other threads is done.</summary>
+        public static void Settle()
+        {
+            while (true)
+            {
+                Task[] pending;
+                lock (started)
+                {
+                    pending = started.ToArray();
+                    started.Clear();
+                }
+                if (pending.Length == 0)
+                {
+                    return;
+                }
+                Task.WaitAll(pending);
+            }
         }
 
         public static void Print(string line)

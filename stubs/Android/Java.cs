@@ -403,7 +403,6 @@ namespace Android.Runtime
     {
         DoNotTransfer = 0,
         TransferLocalRef = 1,
-        TransferGlobalRef = 2,
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Property)]
@@ -416,12 +415,10 @@ namespace Android.Runtime
 
         public RegisterAttribute(string name, string signature, string connector) : this(name)
         {
-            Signature = signature;
             Connector = connector;
         }
 
         public string Name { get; }
-        public string Signature { get; }
         public string Connector { get; }
         public bool DoNotGenerateAcw { get; set; }
     }
@@ -572,6 +569,13 @@ namespace Java.Lang
         }
     }
 
+    public class IllegalArgumentException : Exception
+    {
+        public IllegalArgumentException(string message) : base(message)
+        {
+        }
+    }
+
     public interface IRunnable : IJavaObject
     {
         void Run();
@@ -636,7 +640,6 @@ namespace Java.IO
 
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public string Name => System.IO.Path.GetFileName(Path);
 
         public bool Delete()
         {

@@ -55,13 +55,12 @@ namespace Android.Views
         public ViewStates Visibility { get; set; }
         public ViewGroup Parent { get; internal set; }
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
-        public Android.Graphics.Color BackgroundColor { get; private set; }
         public bool IsAttachedToWindow { get; private set; }
         public Android.OS.IBinder WindowToken => IsAttachedToWindow ? Window : null;
 
         public event EventHandler Click;
 
-        public void SetBackgroundColor(Android.Graphics.Color color) => BackgroundColor = color;
+        public void SetBackgroundColor(Android.Graphics.Color color) { }
         public void SetPadding(int left, int top, int right, int bottom) { }
         public void RequestLayout() { }
         public void Invalidate() { }
@@ -291,9 +290,7 @@ namespace Android.Widget
         {
         }
 
-        public int ImageResource { get; private set; }
-
-        public void SetImageResource(int resId) => ImageResource = resId;
+        public void SetImageResource(int resId) { }
     }
 
     public class ImageButton : ImageView

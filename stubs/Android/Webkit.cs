@@ -1,8 +1,9 @@
 // Stand-in for Mono.Android's Android.Webkit: a WebView that renders nothing. Loading a URL makes it
-// the page; a javascript: URL is what the page receives and is printed; every other request goes
-// through the WebViewClient's ShouldInterceptRequest, and what the client passes through is fetched
-// over HTTP with the cookies CookieManager keeps. The device acts as the loaded page through
-// Navigate, Request and ConsoleLog.
+// the page and starts its load, which reaches the client after the UI work that asked for it; a
+// javascript: URL is what the page receives and is printed; every other request goes through the
+// WebViewClient's ShouldInterceptRequest, and what the client passes through is fetched over HTTP
+// with the cookies CookieManager keeps. The device acts as the loaded page through Navigate,
+// Request and ConsoleLog.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -74,12 +75,10 @@ namespace Android.Webkit
         public WebResourceResponse(string mimeType, string encoding, Stream data)
         {
             MimeType = mimeType;
-            Encoding = encoding;
             Data = data;
         }
 
         public string MimeType { get; }
-        public string Encoding { get; }
         public Stream Data { get; }
     }
 
@@ -153,7 +152,7 @@ namespace Android.Webkit
             client.DoUpdateVisitedHistory(this, url, false);
             if (url != "about:blank")
             {
-                Fetch(url, headers, true);
+                Device.Later(() => Fetch(url, headers, true));
             }
         }
 

@@ -33,7 +33,7 @@ namespace AndroidHost
         {
             Device.Reset(dataDir);
             var phone = new Phone(Assembly.LoadFrom(appPath));
-            phone.Launch();
+            phone.Act(phone.Launch);
             return phone;
         }
 
@@ -50,7 +50,8 @@ namespace AndroidHost
             }
             foreach (var provider in application.Elements("provider"))
             {
-                Device.ProviderAuthorities.Add((string)provider.Attribute(AndroidNs + "authorities"));
+                Device.ProviderPaths[(string)provider.Attribute(AndroidNs + "authorities")] = (string)provider.Elements("meta-data")
+                    .FirstOrDefault(m => (string)m.Attribute(AndroidNs + "name") == "android.support.FILE_PROVIDER_PATHS")?.Attribute(AndroidNs + "resource");
             }
             var types = app.GetTypes();
             App = (Application)Activator.CreateInstance(types.Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null),
@@ -62,7 +63,6 @@ namespace AndroidHost
             Activity.PerformStart();
             Activity.PerformResume();
             resumed = true;
-            ShowFront();
         }
 
         public WebView WebView => Find<WebView>(Activity?.ContentView);
@@ -71,7 +71,17 @@ namespace AndroidHost
             view as T ?? (view as ViewGroup)?.Children.Select(Find<T>).FirstOrDefault(v => v != null);
 
         /// <summary>Runs one console command, as a person using the device.</summary>
-        public void Run(string line)
+        public void Run(string line) => Act(() => Do(line));
+
+        /// <summary>A person acts on the UI thread, then waits for the page loads that started before looking.</summary>
+        void Act(Action action)
+        {
+            Device.OnUiThread(action);
+            Device.Settle();
+            ShowFront();
+        }
+
+        void Do(string line)
         {
             var words = line.Trim().Split(' ', 2);
             var arg = words.Length > 1 ? words[1].Trim() : "";
@@ -131,7 +141,6 @@ namespace AndroidHost
             {
                 Destroy();
             }
-            ShowFront();
         }
 
         void Pause()
@@ -179,7 +188,7 @@ namespace AndroidHost
         {
             if (Activity != null && !Activity.IsDestroyed)
             {
-                Destroy();
+                Device.OnUiThread(Destroy);
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for the scanner SDK's Barcode API (symbologies, capture settings, capture mode, session,
-// listener and overlay), as the app calls it; what is set is kept and reads back. A session is
+// listener and overlay), as the app calls it; what the app reads back is kept. A session is
 // built only by a caller handing the listeners a recognised result.
 using System.Collections.Generic;
 using Android.Runtime;
@@ -47,26 +47,15 @@ namespace Evsanix.DataCapture.Barcode.Capture
 {
     public sealed class SymbologySettings
     {
-        readonly HashSet<string> extensions = new HashSet<string>();
-
         internal SymbologySettings()
         {
         }
 
         public bool Enabled { get; set; }
         public ICollection<short> ActiveSymbolCounts { get; set; } = new HashSet<short>();
-        public IReadOnlyCollection<string> EnabledExtensions => extensions;
 
         public void SetExtensionEnabled(string extension, bool enabled)
         {
-            if (enabled)
-            {
-                extensions.Add(extension);
-            }
-            else
-            {
-                extensions.Remove(extension);
-            }
         }
     }
 
@@ -113,17 +102,15 @@ namespace Evsanix.DataCapture.Barcode.Capture
     {
         readonly List<IBarcodeCaptureListener> listeners = new List<IBarcodeCaptureListener>();
 
-        BarcodeCapture(BarcodeCaptureSettings settings)
+        BarcodeCapture()
         {
-            Settings = settings;
         }
 
-        public BarcodeCaptureSettings Settings { get; }
         public IReadOnlyList<IBarcodeCaptureListener> Listeners => listeners;
         public bool Enabled { get; set; } = true;
         public static CameraSettings RecommendedCameraSettings => new CameraSettings();
 
-        public static BarcodeCapture Create(DataCaptureContext context, BarcodeCaptureSettings settings) => new BarcodeCapture(settings);
+        public static BarcodeCapture Create(DataCaptureContext context, BarcodeCaptureSettings settings) => new BarcodeCapture();
 
         public void AddListener(IBarcodeCaptureListener listener)
         {

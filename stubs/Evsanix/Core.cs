@@ -1,7 +1,7 @@
 // Stand-in for the scanner SDK's Core API (capture context, camera, geometry, areas, views,
-// viewfinders, styles, feedback, time and type conversion), as the app and 003 call it; what is
-// set is kept and reads back. Licence: the context keeps the key, but the stand-in accepts no key
-// and never processes camera frames, so nothing is ever recognised from the camera.
+// viewfinders, styles, feedback, time and type conversion), as the app and 003 call it; what
+// they read back is kept. Licence: the stand-in accepts no key and never processes camera frames,
+// so nothing is ever recognised from the camera.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -20,21 +20,13 @@ namespace Evsanix.DataCapture.Core.Capture
 
     public sealed class DataCaptureContext : Java.Lang.Object
     {
-        DataCaptureContext(string licenseKey)
+        DataCaptureContext()
         {
-            LicenseKey = licenseKey;
         }
 
-        public string LicenseKey { get; }
-        public Camera FrameSource { get; private set; }
+        public static DataCaptureContext ForLicenseKey(string licenseKey) => new DataCaptureContext();
 
-        public static DataCaptureContext ForLicenseKey(string licenseKey) => new DataCaptureContext(licenseKey);
-
-        public Task SetFrameSourceAsync(Camera frameSource)
-        {
-            FrameSource = frameSource;
-            return Task.CompletedTask;
-        }
+        public Task SetFrameSourceAsync(Camera frameSource) => Task.CompletedTask;
     }
 }
 
@@ -66,8 +58,6 @@ namespace Evsanix.DataCapture.Core.Source
         {
         }
 
-        public CameraSettings Settings { get; private set; }
-        public FrameSourceState DesiredState { get; private set; }
         public bool TorchAvailable => true;
         public TorchState DesiredTorchState
         {
@@ -81,15 +71,10 @@ namespace Evsanix.DataCapture.Core.Source
 
         public static Camera GetDefaultCamera() => Device;
 
-        public Task ApplySettingsAsync(CameraSettings settings)
-        {
-            Settings = settings;
-            return Task.CompletedTask;
-        }
+        public Task ApplySettingsAsync(CameraSettings settings) => Task.CompletedTask;
 
         public Task<bool> SwitchToDesiredStateAsync(FrameSourceState state)
         {
-            DesiredState = state;
             Android.Runtime.Device.Print("CAMERA: " + state.ToString().ToLowerInvariant());
             return Task.FromResult(true);
         }
@@ -100,8 +85,6 @@ namespace Evsanix.DataCapture.Core.Common.Geometry
 {
     public enum MeasureUnit
     {
-        Pixel,
-        Dip,
         Fraction,
     }
 
@@ -109,36 +92,21 @@ namespace Evsanix.DataCapture.Core.Common.Geometry
     {
         public FloatWithUnit(float value, MeasureUnit unit)
         {
-            Value = value;
-            Unit = unit;
         }
-
-        public float Value { get; }
-        public MeasureUnit Unit { get; }
     }
 
     public sealed class SizeWithUnit
     {
         public SizeWithUnit(FloatWithUnit width, FloatWithUnit height)
         {
-            Width = width;
-            Height = height;
         }
-
-        public FloatWithUnit Width { get; }
-        public FloatWithUnit Height { get; }
     }
 
     public sealed class PointWithUnit : Java.Lang.Object
     {
         public PointWithUnit(FloatWithUnit x, FloatWithUnit y)
         {
-            X = x;
-            Y = y;
         }
-
-        public FloatWithUnit X { get; }
-        public FloatWithUnit Y { get; }
     }
 
     public sealed class Quadrilateral : Java.Lang.Object
@@ -154,14 +122,11 @@ namespace Evsanix.DataCapture.Core.Area
 
     public sealed class RectangularLocationSelection : Java.Lang.Object, ILocationSelection
     {
-        RectangularLocationSelection(SizeWithUnit size)
+        RectangularLocationSelection()
         {
-            Size = size;
         }
 
-        public SizeWithUnit Size { get; }
-
-        public static RectangularLocationSelection Create(SizeWithUnit size) => new RectangularLocationSelection(size);
+        public static RectangularLocationSelection Create(SizeWithUnit size) => new RectangularLocationSelection();
     }
 }
 
@@ -220,7 +185,6 @@ namespace Evsanix.DataCapture.Core.UI.Viewfinder
         {
         }
 
-        public SizeWithUnit Size { get; private set; }
         public int EnabledBorderColor { get; set; }
         public int DisabledBorderColor { get; set; }
 
@@ -228,7 +192,6 @@ namespace Evsanix.DataCapture.Core.UI.Viewfinder
 
         public void SetSize(SizeWithUnit size)
         {
-            Size = size;
         }
     }
 }
@@ -239,14 +202,7 @@ namespace Evsanix.DataCapture.Core.UI.Style
     {
         public Brush(int fillColor, int strokeColor, float strokeWidth)
         {
-            FillColor = fillColor;
-            StrokeColor = strokeColor;
-            StrokeWidth = strokeWidth;
         }
-
-        public int FillColor { get; }
-        public int StrokeColor { get; }
-        public float StrokeWidth { get; }
     }
 }
 
@@ -254,19 +210,6 @@ namespace Evsanix.DataCapture.Core.Common
 {
     public sealed class Direction : Java.Lang.Object
     {
-        readonly string name;
-
-        Direction(string name)
-        {
-            this.name = name;
-        }
-
-        public static Direction LeftToRight { get; } = new Direction("LeftToRight");
-        public static Direction RightToLeft { get; } = new Direction("RightToLeft");
-        public static Direction TopToBottom { get; } = new Direction("TopToBottom");
-        public static Direction BottomToTop { get; } = new Direction("BottomToTop");
-
-        public override string ToString() => name;
     }
 }
 

@@ -26,7 +26,6 @@ namespace Com.Evsanix.Datacapture.Text.Capture
         Direction recognitionDirection;
 
         public string Regex { get; private set; }
-        public string CharacterWhitelist { get; private set; }
 
         public static TextCaptureSettings fromJson(string json)
         {
@@ -42,10 +41,6 @@ namespace Com.Evsanix.Datacapture.Text.Capture
                 if (document.RootElement.TryGetProperty("regex", out var regex))
                 {
                     Regex = regex.GetString();
-                }
-                if (document.RootElement.TryGetProperty("characterWhitelist", out var whitelist))
-                {
-                    CharacterWhitelist = whitelist.GetString();
                 }
             }
         }
@@ -145,17 +140,8 @@ namespace Com.Evsanix.Datacapture.Text.Ui
         bool shouldShowScanAreaGuides;
         IViewfinder viewfinder;
 
-        TextCaptureOverlay(Capture.TextCapture textCapture, DataCaptureView view)
-        {
-            TextCapture = textCapture;
-            View = view;
-        }
-
-        public Capture.TextCapture TextCapture { get; }
-        public DataCaptureView View { get; }
-
         public static TextCaptureOverlay newInstance(Capture.TextCapture textCapture, DataCaptureView view) =>
-            new TextCaptureOverlay(textCapture, view);
+            new TextCaptureOverlay();
 
         /// <summary>No fill, a white stroke one unit wide.</summary>
         public static Brush defaultBrush() => new Brush(0, -1, 1f);

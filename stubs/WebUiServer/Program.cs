@@ -16,7 +16,6 @@ namespace WebUiServer
             {
                 if (args[i] == "--port") port = int.Parse(args[++i]);
                 else if (args[i] == "--build") build = args[++i];
-                else if (args[i] == "--root") root = args[++i];
             }
 
             using (var server = new Server(root, port, build))

@@ -30,8 +30,8 @@ namespace WebUiServer
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
 
-        // Build version sent in X-IB-Build-Version; may be changed while running.
-        public string Build { get; set; }
+        // Build version sent in X-IB-Build-Version.
+        public string Build { get; }
 
         // Every request served so far; lock it when reading.
         public List<ServedRequest> Requests { get; } = new List<ServedRequest>();

@@ -85,6 +85,8 @@ namespace MobiHybrid.Tests
             Assert.Equal(fresh, app.Phone.WebView.Request(script));
 
             var cache = Path.Combine(app.DataDir, "cache");
+            app.Send("AppReady", new { buildVersion = "1" });
+            app.Send("AppReady", new { buildVersion = "" });
             Assert.Equal(2, Directory.GetFiles(cache).Length);
             app.Send("AppReady", new { buildVersion = "2" });
             Assert.Equal("2", File.ReadAllText(Assert.Single(Directory.GetFiles(cache))));
@@ -99,7 +101,7 @@ namespace MobiHybrid.Tests
             Assert.Contains("PERMISSION REQUEST: android.permission.WRITE_EXTERNAL_STORAGE (grant or deny)", app.ScreenSince(mark));
             app.Run("grant");
             Assert.True(TestApp.WaitFor(() => app.ScreenSince(mark).Contains("TOAST: Download Complete...")));
-            Assert.Contains("STARTED PDF viewer: android.intent.action.VIEW content://com.welsarix.mobihybrid.provider/external/files/Download/invoice.pdf application/pdf",
+            Assert.Contains("STARTED PDF viewer: android.intent.action.VIEW content://com.welsarix.mobihybrid.provider/downloads/invoice.pdf application/pdf",
                 app.ScreenSince(mark));
             Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(app.DataDir, "external", "files", "Download", "invoice.pdf")));
             var served = Assert.Single(Served(app, "/docs/invoice.pdf"));

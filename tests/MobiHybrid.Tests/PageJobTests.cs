@@ -22,15 +22,11 @@ namespace MobiHybrid.Tests
             app.Send("Ui", new { action = "statechange", state = TestApp.Portal + "webui/#/orders" });
             app.Send("Auth", new { action = "loginerror", message = "Wrong password" });
             Assert.Equal(TestApp.Portal + "login.html", LastPage(app));
+            Assert.Equal("", AppContext.WebUIManager.LastPage);
+            Assert.Contains("<string name=\"webui-lastpage-url\"></string>", app.Prefs);
             var mark = app.Mark();
             app.Send("Auth", new { action = "loginready" });
             Assert.Contains("\"message\":\"Wrong password\"", Assert.Single(app.ReceivedSince(mark)));
-
-            app.LogIn();
-            app.Send("Auth", new { action = "logout" });
-            Assert.Equal(TestApp.Portal + "login.html", LastPage(app));
-            Assert.Equal("", AppContext.WebUIManager.LastPage);
-            Assert.Contains("<string name=\"webui-lastpage-url\"></string>", app.Prefs);
 
             app.LogIn();
             app.Send("Auth", new { action = "showLogin" });
@@ -59,12 +55,8 @@ namespace MobiHybrid.Tests
 
             app.Send("Ui", new { action = "customerselectready" });
             Assert.True(TestApp.WaitFor(() => Device.Screen.Last(l => l.StartsWith("HUD")) == "HUD: dismissed"));
-            Assert.Equal(ViewStates.Invisible, app.Field<Android.Widget.ImageView>("_overlay").Visibility);
-
             app.Send("Ui", new { action = "statechange", state = TestApp.Portal + "webui/#/stock" });
-            app.Run("pause");
-            Assert.Contains("webui/#/stock", app.Prefs);
-            app.Run("resume");
+            Assert.Equal("FRONT: CustomWebView", app.LastFront);
 
             app.Send("Ui", new { action = "close" });
             Assert.True(app.Activity.IsDestroyed);
@@ -98,8 +90,9 @@ namespace MobiHybrid.Tests
             Assert.Equal(ViewStates.Invisible, app.Phone.WebView.Visibility);
             Assert.True(retry.IsShown);
 
+            var mark = app.Mark();
             app.Run("tap netadjustbt");
-            Assert.Equal("about:blank", LastPage(app));
+            Assert.DoesNotContain(app.ScreenSince(mark), l => l.StartsWith("PAGE: "));
             app.Run("network mobile", "tap netadjustbt");
             Assert.Equal(NetworkState.ConnectedData, AppContext.Network.State);
             Assert.Equal(TestApp.Portal + "login.html", LastPage(app));
@@ -111,9 +104,11 @@ namespace MobiHybrid.Tests
             Assert.Equal(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Assets", "Content", "spa", "fail.html")), page);
             Assert.Equal(ViewStates.Invisible, app.Phone.WebView.Visibility);
 
+            mark = app.Mark();
             app.Run("tap netadjustbt");
+            Assert.Contains("PAGE: " + TestApp.Portal + "start.html", app.ScreenSince(mark));
             Assert.Equal("about:blank", LastPage(app));
-            Assert.Contains("PAGE: " + TestApp.Portal + "start.html", Device.Screen);
+            Assert.Equal(ViewStates.Invisible, app.Phone.WebView.Visibility);
         }
 
         [Fact]

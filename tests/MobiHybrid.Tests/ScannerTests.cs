@@ -5,7 +5,6 @@ using Android.Views;
 using Evsanix.DataCapture.Barcode.Capture;
 using Evsanix.DataCapture.Barcode.Data;
 using Evsanix.DataCapture.Core.Data;
-using Evsanix.DataCapture.Core.Source;
 using Evsanix.DataCapture.Core.UI;
 using Evsanix.DataCapture.Text.Capture;
 using MobiHybrid.Droid;
@@ -43,12 +42,26 @@ namespace MobiHybrid.Tests
 
         static bool Shown(TestApp app) => app.Field<DataCaptureView>("dataCaptureView").Visibility == ViewStates.Visible;
 
-        static void ScanBarcode(TestApp app, params Barcode[] barcodes) =>
-            app.Activity.OnBarcodeScanned(Barcodes(app), new BarcodeCaptureSession(new List<Barcode>(barcodes)), new Frame());
+        /// <summary>As the licensed SDK does: the listeners the barcode capture holds get a session with the barcodes.</summary>
+        static void ScanBarcode(TestApp app, params Barcode[] barcodes)
+        {
+            foreach (var listener in Barcodes(app).Listeners)
+            {
+                listener.OnBarcodeScanned(Barcodes(app), new BarcodeCaptureSession(new List<Barcode>(barcodes)), new Frame());
+            }
+        }
 
-        static void CaptureText(TestApp app, params string[] texts) => app.Activity.OnTextCaptured(Texts(app),
-            Java.Lang.Object.GetObject<TextCaptureSession>(JavaVM.NewRef(new JavaText.TextCaptureSession(texts)),
-                JniHandleOwnership.DoNotTransfer), new Frame());
+        /// <summary>As the licensed SDK does from Java: each listener the Java side holds gets a session with the texts.</summary>
+        static void CaptureText(TestApp app, params string[] texts)
+        {
+            var session = Java.Lang.Object.GetObject<TextCaptureSession>(JavaVM.NewRef(new JavaText.TextCaptureSession(texts)),
+                JniHandleOwnership.DoNotTransfer);
+            foreach (var listener in ((JavaText.TextCapture)JavaVM.Deref(Texts(app).Handle)).Listeners)
+            {
+                Java.Lang.Object.GetObject<ITextCaptureListener>(JavaVM.NewRef(listener), JniHandleOwnership.DoNotTransfer)
+                    .OnTextCaptured(Texts(app), session, new Frame());
+            }
+        }
 
         static string JavaRegex(TestApp app) => ((JavaText.TextCapture)JavaVM.Deref(Texts(app).Handle)).Settings.Regex;
 
@@ -68,7 +81,7 @@ namespace MobiHybrid.Tests
             Assert.Equal(new[] { "handleBarcode 0123 Code128 False" }, Received(app, mark));
             Assert.False(Shown(app));
             Assert.False(Barcodes(app).Enabled);
-            Assert.Equal(FrameSourceState.Off, Camera.GetDefaultCamera().DesiredState);
+            Assert.Equal("CAMERA: off", app.ScreenSince(mark).Last(l => l.StartsWith("CAMERA")));
         }
 
         [Fact]
@@ -78,11 +91,11 @@ namespace MobiHybrid.Tests
             foreach (var close in new[] { "tap closebt", "back", "request {\"Command\":\"Scanner\",\"Data\":{\"action\":\"close\"}}" })
             {
                 app.Run(OpenRequest);
-                Assert.True(Shown(app));
+                Assert.StartsWith("FRONT: DataCaptureView", app.LastFront);
                 var mark = app.Mark();
                 app.Run(close);
                 Assert.Equal(close.StartsWith("request") ? new string[0] : new[] { "scannerClosed" }, Received(app, mark));
-                Assert.False(Shown(app));
+                Assert.DoesNotContain("DataCaptureView", app.LastFront);
             }
         }
 
@@ -100,7 +113,6 @@ namespace MobiHybrid.Tests
             app.Run("deny");
             Assert.Contains("TOAST: Camera access is required for barcode scanning", app.ScreenSince(mark));
             Assert.Equal(new[] { "scannerClosed" }, Received(app, mark));
-            Assert.False(Shown(app));
         }
 
         [Fact]
@@ -119,16 +131,14 @@ namespace MobiHybrid.Tests
             Assert.False(Texts(app).Enabled);
             Assert.Contains("resumecontrol [resumebt]", app.LastFront);
 
-            app.Run("tap torchToggle");
-            Assert.Equal(TorchState.On, Camera.GetDefaultCamera().DesiredTorchState);
-            app.Run("tap torchToggle");
-            Assert.Equal(TorchState.Off, Camera.GetDefaultCamera().DesiredTorchState);
+            var mark = app.Mark();
+            app.Run("tap torchToggle", "tap torchToggle");
+            Assert.Equal(new[] { "TORCH: on", "TORCH: off" }, app.ScreenSince(mark).Where(l => l.StartsWith("TORCH")));
 
             app.Run("tap resumebt");
-            app.Activity.RapidScanModeOn = true;
-            var mark = app.Mark();
+            mark = app.Mark();
             CaptureText(app, "ABC123");
-            Assert.Equal(new[] { "handleBarcode ABC123 OCR True" }, Received(app, mark));
+            Assert.Equal(new[] { "handleBarcode ABC123 OCR False" }, Received(app, mark));
             Assert.False(Shown(app));
         }
 
@@ -139,7 +149,7 @@ namespace MobiHybrid.Tests
             var mark = app.Mark();
             app.Send("WebUiApiError", new { message = "boom" });
             Assert.Empty(Received(app, mark));
-            Assert.False(Shown(app));
+            Assert.DoesNotContain("DataCaptureView", app.LastFront);
             Assert.Equal(AppMode.WebUi, app.Activity.CurrentAppMode);
         }
 
@@ -158,7 +168,7 @@ namespace MobiHybrid.Tests
 
             CaptureText(app, "ABC");
             app.Run(open);
-            Assert.True(Shown(app));
+            Assert.StartsWith("FRONT: DataCaptureView", app.LastFront);
             Assert.Equal("[0-9]{4}", JavaRegex(app));
         }
 

@@ -26,9 +26,11 @@ namespace MobiHybrid.Tests
             app.Run("restart");
             Assert.EndsWith("login.html", Device.Screen.Last(l => l.StartsWith("PAGE: ")));
 
-            app.Run("cookie http://127.0.0.1:5080/webui/ LoginToken=abc", "restart");
-            Assert.EndsWith("start.html", Device.Screen.Last(l => l.StartsWith("PAGE: ")));
-            Assert.Contains("HUD: Logging in...", Device.Screen);
+            app.Run("cookie http://127.0.0.1:5080/webui/ LoginToken=abc");
+            var mark = app.Mark();
+            app.Run("restart");
+            Assert.Contains("PAGE: " + TestApp.Portal + "start.html", app.ScreenSince(mark));
+            Assert.Contains("HUD: Logging in...", app.ScreenSince(mark));
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-// Tiny stand-in for the web UI script.
+// Stand-in for the portal's web UI script: it tells the app the web UI is ready, with its build.
 document.getElementById('app').textContent = 'Web UI ready';
-var msg = { action: 'webUiReady' };
+var msg = { Command: 'AppReady', Data: { buildVersion: '1' } };
 new Image().src = 'https://nativebridge.welsarix.com/?' + encodeURIComponent(JSON.stringify(msg));
