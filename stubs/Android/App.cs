@@ -464,12 +464,11 @@ namespace Android.Support.V4.Content
 {
     public class FileProvider : Java.Lang.Object
     {
-        /// <summary>The app-data folder each kind of shared root in a paths resource stands for.</summary>
-        static readonly Dictionary<string, string> Roots = new Dictionary<string, string>
+        /// <summary>The app's folder each kind of shared root in a paths resource stands for.</summary>
+        static readonly Dictionary<string, Func<Context, Java.IO.File>> Roots = new Dictionary<string, Func<Context, Java.IO.File>>
         {
-            ["cache-path"] = "cache",
-            ["external-path"] = "sdcard",
-            ["external-files-path"] = Path.Combine("external", "files"),
+            ["cache-path"] = context => context.CacheDir,
+            ["external-files-path"] = context => context.GetExternalFilesDir(null),
         };
 
         /// <summary>
@@ -485,7 +484,7 @@ namespace Android.Support.V4.Content
             var xml = XDocument.Load(Path.Combine(Device.AppDir, "Resources", "xml", paths.Substring(paths.IndexOf('/') + 1) + ".xml"));
             foreach (var shared in xml.Root.Elements().Where(e => Roots.ContainsKey(e.Name.LocalName)))
             {
-                var root = Path.Combine(Device.DataDir, Roots[shared.Name.LocalName], (string)shared.Attribute("path") ?? "");
+                var root = Path.Combine(Roots[shared.Name.LocalName](context).AbsolutePath, (string)shared.Attribute("path") ?? "");
                 var relative = Path.GetRelativePath(root, file.AbsolutePath);
                 if (!relative.StartsWith("..") && !Path.IsPathRooted(relative))
                 {

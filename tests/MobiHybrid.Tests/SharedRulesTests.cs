@@ -19,8 +19,7 @@ namespace MobiHybrid.Tests
             var starts = new[] { false, true }.Select(force =>
             {
                 AppContext.AuthManager.ForceDevUrls = force;
-                app.Send("Auth", new { action = "login", email = "ann@example.com", password = "pw",
-                    webuibase = "m-test.edorrefen.com/webui/", webuistartpage = "m-test.edorrefen.com/start.html" });
+                app.LogIn(host: "m-test.edorrefen.com");
                 return AppContext.AuthManager.WebUiStartPage;
             }).ToArray();
             Assert.Equal(new[] { "http://m-test.edorrefen.com/start.html", "http://m.dev.e-dorrefen.com/start.html" }, starts);

@@ -72,13 +72,13 @@ namespace MobiHybrid.Tests
         public T Field<T>(string name) =>
             (T)typeof(MainActivity).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Activity);
 
-        public void LogIn(string password = "pw") => Send("Auth", new
+        public void LogIn(string password = "pw", string host = "127.0.0.1:5080") => Send("Auth", new
         {
             action = "login",
             email = "ann@example.com",
             password,
-            webuibase = "127.0.0.1:5080/webui/",
-            webuistartpage = "127.0.0.1:5080/start.html",
+            webuibase = host + "/webui/",
+            webuistartpage = host + "/start.html",
         });
 
         /// <summary>The messages the app's logger holds, oldest first.</summary>
