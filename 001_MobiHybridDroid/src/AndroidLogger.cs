@@ -28,6 +28,10 @@ namespace MobiHybrid.Droid
         protected override void SendEmail()
         {
             var fileToSend = SaveToFileSystemFoReal();
+            if (fileToSend == null)
+            {
+                return;
+            }
             Android.Net.Uri uri = Android.Net.Uri.FromFile(fileToSend);
             Intent it = new Intent(Intent.ActionSend);
             it.AddFlags(ActivityFlags.NewTask);
@@ -36,7 +40,9 @@ namespace MobiHybrid.Droid
             it.PutExtra(Intent.ExtraStream, uri);
             it.SetType("message/rfc822");
             Android.App.Application.Context.StartActivity(it);
-            fileToSend.Delete();
+            // The mail app reads the attachment after this returns, so it is only removed when
+            // the app exits.
+            fileToSend.DeleteOnExit();
         }
 
         protected override void SaveToFileSystem()
@@ -65,7 +71,7 @@ namespace MobiHybrid.Droid
 
                 if (File.Exists(filePath))
                 {
-                    stream = new FileStream(filePath, System.IO.FileMode.Open);
+                    stream = new FileStream(filePath, System.IO.FileMode.Truncate);
                 }
                 else
                 {

@@ -40,10 +40,13 @@ namespace MobiHybrid.Droid
             Settings.LoadsImagesAutomatically = true;
             this.SetWebViewClient(viewClient);
             this.SetWebChromeClient(chromeClient);
+            // Remote debugging of the page is for debug builds only.
+#if DEBUG
             if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 WebView.SetWebContentsDebuggingEnabled(true);
             }
+#endif
         }
 
         public override void LoadUrl(string url)

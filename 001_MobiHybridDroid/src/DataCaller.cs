@@ -38,8 +38,9 @@ namespace MobiHybrid.Droid
                         {
                             return JsonConvert.DeserializeObject(httpResponse.Content.ReadAsStringAsync().Result);
                         }
-                        catch (System.Exception)
+                        catch (System.Exception ex)
                         {
+                            AppContext.Logger.Error("Exception: Post", ex.Message);
                             return null;
                         }
                     }
@@ -48,8 +49,9 @@ namespace MobiHybrid.Droid
                         return null;
                     }
                 }
-                catch (AggregateException)
+                catch (AggregateException ex)
                 {
+                    AppContext.Logger.Error("Exception: Post", ex.Message);
                     return null;
                 }
             }

@@ -208,6 +208,8 @@ namespace MobiHybrid.Droid
 
             _webView.OnPause();
             _webView.PauseTimers();
+            // The camera is released while in the background; resume closes the scanner.
+            camera?.SwitchToDesiredStateAsync(FrameSourceState.Off);
 
             RemoveEvents();
             // Settings are saved on every pause so they survive if the process is killed while in
@@ -522,7 +524,7 @@ namespace MobiHybrid.Droid
 
         private void DownloadPDFImpl()
         {
-            RunOnUiThread(() =>
+            RunOnUiThread(async () =>
             {
                 AppContext.WebUIManager.ShowLoading();
 
@@ -538,55 +540,65 @@ namespace MobiHybrid.Droid
                 // runs in the same logged-in session as the portal page.
                 cookies = CookieManager.Instance.GetCookie(url.ToString());
 
-                var client = new System.Net.Http.HttpClient();
-                client.DefaultRequestHeaders.Add(AppContext.NativeBridgeManager.NATIVE_VERSION_HEADER_KEY, AppContext.NativeBridgeManager.NativeVersionHeaderValue);
-                var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, url);
-                request.Headers.Add("Cookie", cookies);
-                var response = client.SendAsync(request).Result;
+                // The UI thread does not wait for the download; any failure on the way, from the
+                // request to writing the file, hides the overlay and shows the error.
+                try
+                {
+                    using var client = new System.Net.Http.HttpClient();
+                    client.DefaultRequestHeaders.Add(AppContext.NativeBridgeManager.NATIVE_VERSION_HEADER_KEY, AppContext.NativeBridgeManager.NativeVersionHeaderValue);
+                    var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, url);
+                    request.Headers.Add("Cookie", cookies);
+                    using var response = await client.SendAsync(request);
 
-                if (!response.IsSuccessStatusCode)
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        AppContext.WebUIManager.HideLoading();
+                        Toast.MakeText(this, "Error Downloading PDF", ToastLength.Long).Show();
+                        return;
+                    }
+
+                    await response.Content.ReadAsByteArrayAsync().ContinueWith(tsk =>
+                    {
+                        var bytes = tsk.Result;
+
+                        var filename = PDFManager.GetPDFFileNameFromResponseHeaders(response.Content.Headers);
+						// GetFileName drops any directory parts from the name supplied in the response
+						// headers, so the file is always written directly into downloadDir.
+						var file = System.IO.Path.Combine(downloadDir, System.IO.Path.GetFileName(filename));
+                        System.IO.File.WriteAllBytes(file, bytes);
+
+                        // The authority must equal the one declared for the FileProvider in the app's
+                        // manifest, or GetUriForFile throws.
+                        var uri = FileProvider.GetUriForFile(this, PackageName + ".provider", new Java.IO.File(file));
+
+                        RunOnUiThread(() =>
+                        {
+                            try
+                            {
+                                AppContext.WebUIManager.HideLoading();
+                                var intent = new Intent(Intent.ActionView, uri);
+                                intent.SetDataAndType(uri, "application/pdf");
+                                // The viewer app has no access to this app's files; this flag grants
+                                // it read access to the content URI for the duration of the activity.
+                                intent.SetFlags(ActivityFlags.GrantReadUriPermission);
+                                StartActivity(intent);
+                            }
+                            catch (Android.Content.ActivityNotFoundException)
+                            {
+                                Toast.MakeText(this, "No Application Available to View PDF", ToastLength.Long).Show();
+                            }
+
+                            // This toast is shown even when no PDF viewer was found, right after the
+                            // error toast.
+                            Toast.MakeText(this, "Download Complete...", ToastLength.Long).Show();
+                        });
+                    });
+                }
+                catch (Exception)
                 {
                     AppContext.WebUIManager.HideLoading();
                     Toast.MakeText(this, "Error Downloading PDF", ToastLength.Long).Show();
-                    return;
                 }
-
-                response.Content.ReadAsByteArrayAsync().ContinueWith(tsk =>
-                {
-                    var bytes = tsk.Result;
-
-                    var filename = PDFManager.GetPDFFileNameFromResponseHeaders(response.Content.Headers);
-					// GetFileName drops any directory parts from the name supplied in the response
-					// headers, so the file is always written directly into downloadDir.
-					var file = System.IO.Path.Combine(downloadDir, System.IO.Path.GetFileName(filename));
-                    System.IO.File.WriteAllBytes(file, bytes);
-
-                    // The authority must equal the one declared for the FileProvider in the app's
-                    // manifest, or GetUriForFile throws.
-                    var uri = FileProvider.GetUriForFile(this, PackageName + ".provider", new Java.IO.File(file));
-
-                    RunOnUiThread(() =>
-                    {
-                        try
-                        {
-                            AppContext.WebUIManager.HideLoading();
-                            var intent = new Intent(Intent.ActionView, uri);
-                            intent.SetDataAndType(uri, "application/pdf");
-                            // The viewer app has no access to this app's files; this flag grants
-                            // it read access to the content URI for the duration of the activity.
-                            intent.SetFlags(ActivityFlags.GrantReadUriPermission);
-                            StartActivity(intent);
-                        }
-                        catch (Android.Content.ActivityNotFoundException)
-                        {
-                            Toast.MakeText(this, "No Application Available to View PDF", ToastLength.Long).Show();
-                        }
-
-                        // This toast is shown even when no PDF viewer was found, right after the
-                        // error toast.
-                        Toast.MakeText(this, "Download Complete...", ToastLength.Long).Show();
-                    });
-                });
             });
         }
 
@@ -788,7 +800,11 @@ namespace MobiHybrid.Droid
 
                 camera?.SwitchToDesiredStateAsync(FrameSourceState.Off);
             });
-            CurrentAppMode = AppMode.WebUi;
+            // Only an open scanner hands back to the web UI; login and closed modes stay.
+            if (CurrentAppMode == AppMode.Scanner)
+            {
+                CurrentAppMode = AppMode.WebUi;
+            }
 
             scannerWindowStartupState = ScannerWindowStartupState.Closed;
         }
@@ -979,7 +995,9 @@ namespace MobiHybrid.Droid
 
 		private async Task<BarcodeCaptureSettings> SetupBarcodeSettings ()
 		{
-			await SetupCamera();
+			// The camera finishes its setup on its own; creation does not wait for it, so OnCreate
+			// has built the whole screen before OnResume runs.
+			_ = SetupCamera();
 			var settings = BarcodeCaptureSettings.Create();
 
 			// The settings instance initially has all types of barcodes (symbologies) disabled.
@@ -1265,7 +1283,8 @@ namespace MobiHybrid.Droid
         {
             AppContext.Logger.Trace("MainActivity", "AddNetOutageView");
 			var inflater = (LayoutInflater)GetSystemService(Context.LayoutInflaterService);
-			_networkOutage = inflater.Inflate(Resource.Layout.network_outage, _mainLayout);
+			_networkOutage = inflater.Inflate(Resource.Layout.network_outage, layout, false);
+			layout.AddView(_networkOutage);
             _networkOutage.FindViewById<Button>(Resource.Id.netadjustbt).Click += ((o, e) => {
                 // The retry button does nothing while the network is still unreachable.
                 if (AppContext.Network.State != NetworkState.Disconnected)

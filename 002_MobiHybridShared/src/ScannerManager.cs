@@ -74,9 +74,9 @@ namespace MobiHybrid.Shared
          }
 
          /// <summary>
-         /// Without an access modifier this event is private, so only this class can subscribe.
+         /// Raised with SkuDisplayEventArgs for the native UI to show the scanned SKU.
          /// </summary>
-         event EventHandler DisplaySkuEvent;
+         public event EventHandler DisplaySkuEvent;
 
     }
 }

@@ -10,7 +10,7 @@ namespace MobiHybrid.Shared
     {
         private Models.SkuDisplay _skudata;
 
-        public Models.SkuDisplay SkuData { set { _skudata = value; } }
+        public Models.SkuDisplay SkuData { get { return _skudata; } set { _skudata = value; } }
         public SkuDisplayEventArgs(Models.SkuDisplay skuData)
         {
             SkuData = skuData;

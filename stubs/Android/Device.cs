@@ -52,6 +52,7 @@ namespace Android.Runtime
             MetaData.Clear();
             ProviderPaths.Clear();
             Android.Webkit.CookieManager.Instance.RemoveAllCookie();
+            Android.Webkit.CookieSyncManager.Instance = null;
             DataDir = dataDir;
             Directory.CreateDirectory(dataDir);
         }

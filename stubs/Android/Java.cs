@@ -652,5 +652,7 @@ namespace Java.IO
         }
 
         public bool SetReadable(bool readable) => System.IO.File.Exists(Path);
+
+        public void DeleteOnExit() => AppDomain.CurrentDomain.ProcessExit += (sender, e) => Delete();
     }
 }

@@ -153,7 +153,7 @@ namespace Android.Views
         }
     }
 
-    /// <summary>Builds the widgets of Resources/layout/&lt;name&gt;.xml, adds them to root and returns root.</summary>
+    /// <summary>Builds the widgets of Resources/layout/&lt;name&gt;.xml; attached to root, it adds them and returns root, else returns them.</summary>
     public class LayoutInflater : Java.Lang.Object
     {
         readonly Context context;
@@ -163,11 +163,13 @@ namespace Android.Views
             this.context = context;
         }
 
-        public View Inflate(int resource, ViewGroup root)
+        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+
+        public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
             var name = Device.ResourceName("Layout", resource);
             var view = Build(XDocument.Load(Path.Combine(Device.AppDir, "Resources", "layout", name + ".xml")).Root);
-            if (root == null)
+            if (!attachToRoot)
             {
                 return view;
             }

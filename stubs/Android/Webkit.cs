@@ -260,7 +260,7 @@ namespace Android.Webkit
 
     public class CookieSyncManager : Java.Lang.Object
     {
-        public static CookieSyncManager Instance { get; private set; }
+        public static CookieSyncManager Instance { get; internal set; }
 
         public static CookieSyncManager CreateInstance(Context context) => Instance ??= new CookieSyncManager();
 

@@ -71,7 +71,8 @@ namespace Evsanix.DataCapture.Core.Source
 
         public static Camera GetDefaultCamera() => Device;
 
-        public Task ApplySettingsAsync(CameraSettings settings) => Task.CompletedTask;
+        /// <summary>The camera answers once the UI work that asked for the settings is done.</summary>
+        public Task ApplySettingsAsync(CameraSettings settings) => Task.Run(() => Android.Runtime.Device.OnUiThread(() => { }));
 
         public Task<bool> SwitchToDesiredStateAsync(FrameSourceState state)
         {

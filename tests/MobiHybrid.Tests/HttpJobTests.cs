@@ -108,8 +108,17 @@ namespace MobiHybrid.Tests
             Assert.Equal("Android 1.0", served.NativeVersion);
             Assert.StartsWith("PortalSession=", served.Cookie);
 
-            app.Send("PDF", new { url = "docs/missing.pdf" });
-            Assert.Equal("TOAST: Error Downloading PDF", Device.Screen.Last(l => l.StartsWith("TOAST")));
+            void FailsWithTheErrorAndHidesTheOverlay(string pdf)
+            {
+                mark = app.Mark();
+                app.Send("PDF", new { url = pdf });
+                Assert.True(TestApp.WaitFor(() => app.ScreenSince(mark).Contains("TOAST: Error Downloading PDF")));
+                Assert.True(TestApp.WaitFor(() => app.ScreenSince(mark).Last(l => l.StartsWith("HUD")) == "HUD: dismissed"));
+            }
+            FailsWithTheErrorAndHidesTheOverlay("docs/missing.pdf");
+            FailsWithTheErrorAndHidesTheOverlay("data/answer.json");
+            app.Server.Dispose();
+            FailsWithTheErrorAndHidesTheOverlay("docs/invoice.pdf");
         }
 
         [Fact]

@@ -82,6 +82,11 @@ namespace MobiHybrid.Tests
             Assert.False(Shown(app));
             Assert.False(Barcodes(app).Enabled);
             Assert.Equal("CAMERA: off", app.ScreenSince(mark).Last(l => l.StartsWith("CAMERA")));
+
+            MobiHybrid.Shared.Models.SkuDisplay sku = null;
+            MobiHybrid.Shared.AppContext.ScannerManager.DisplaySkuEvent += (s, e) => sku = ((MobiHybrid.Shared.SkuDisplayEventArgs)e).SkuData;
+            app.Send("Scanner", new { action = "displaySku", Description = "Bolt", BrandSkuNumber = "0123", ManufacturerName = "Acme", ImageUrl = "b.png", SkuFound = "true" });
+            Assert.Equal("Bolt 0123 Acme b.png true", $"{sku.Description} {sku.BrandSkuNumber} {sku.ManufacturerName} {sku.ImageUrl} {sku.SkuFoundFlag}");
         }
 
         [Fact]

@@ -44,6 +44,7 @@ namespace MobiHybrid.Tests
             Assert.False(app.Activity.IsFinishing);
 
             app.Send("Auth", new { action = "logout" });
+            app.Send("WebUiApiError", new { message = "boom" });
             app.Run("back");
             Assert.True(app.Activity.IsDestroyed);
         }

@@ -1,7 +1,7 @@
 namespace MobiHybrid.Shared.Models
 {
     /// <summary>
-    /// The properties are write-only; values can be set but never read back through this type.
+    /// The scanned SKU's details as the web interface sends them.
     /// </summary>
     public class SkuDisplay
     {
@@ -16,26 +16,31 @@ namespace MobiHybrid.Shared.Models
 
         public string Description
         {
+            get { return _description; }
             set { _description = value; }
         }
 
         public string BrandSkuNumber
         {
+            get { return _brandSkuNumber; }
             set { _brandSkuNumber = value; }
         }
 
         public string ManufacturerName
         {
+            get { return _manufacturerName; }
             set { _manufacturerName = value; }
         }
 
         public string ImageUrl
         {
+            get { return _imageUrl; }
             set { _imageUrl = value; }
         }
 
         public string SkuFoundFlag
         {
+            get { return _skuFoundFlag; }
             set { _skuFoundFlag = value; }
         }
     }
