@@ -1,7 +1,7 @@
 // Stand-in for the scanner SDK's Core API (capture context, camera, geometry, areas, views,
-// viewfinders, styles, feedback, time and type conversion), as the app and 003 call it; what
-// they read back is kept. Licence: the stand-in accepts no key and never processes camera frames,
-// so nothing is ever recognised from the camera.
+// viewfinders, styles, feedback, time and type conversion), as the app and EvsanixDataCapture call
+// it; what they read back is kept. Licence: the stand-in accepts no key and never processes camera
+// frames, so nothing is ever recognised from the camera.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

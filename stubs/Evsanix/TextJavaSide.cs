@@ -1,5 +1,5 @@
-// Stand-in for the Java side of the scanner SDK's text-capture part, which 003's JNI calls reach:
-// plain classes named after the Java classes, whose methods carry the Java method names.
+// Stand-in for the Java side of the scanner SDK's text-capture part, which EvsanixDataCapture's JNI
+// calls reach: plain classes named after the Java classes, whose methods carry the Java method names.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
