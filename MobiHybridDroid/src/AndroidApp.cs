@@ -19,7 +19,7 @@ namespace MobiHybrid.Droid
             base.OnCreate();
             PlatformServiceShared.TryCleanupAnyOldSqliteDb();
             AndroidLogger logger = new AndroidLogger(true, false, true, true);
-            AppContext.Init(this.CacheDir.AbsolutePath, logger as Shared.Logger, new PlatformServiceShared());
+            AppContext.Init(this.CacheDir.AbsolutePath, logger, new PlatformServiceShared());
             AppContext.Logger.Trace("APP", "ONCREATE");
             AppContext.DeviceInfo.Device_OSVersion = Android.OS.Build.VERSION.Release;
             AppContext.DeviceInfo.AppVersion = Application.Context.PackageManager.GetPackageInfo(Application.Context.PackageName, 0).VersionName;

@@ -35,7 +35,6 @@ namespace MobiHybrid.Droid
             Android.Net.Uri uri = Android.Net.Uri.FromFile(fileToSend);
             Intent it = new Intent(Intent.ActionSend);
             it.AddFlags(ActivityFlags.NewTask);
-            var version = MobiHybrid.Shared.AppContext.DeviceInfo.AppVersion;
             it.PutExtra(Intent.ExtraSubject, uri.LastPathSegment);
             it.PutExtra(Intent.ExtraStream, uri);
             it.SetType("message/rfc822");

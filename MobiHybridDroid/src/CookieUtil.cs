@@ -16,7 +16,6 @@ namespace MobiHybrid.Droid
             }
 
 
-            string cookieString = CookieManager.Instance.GetCookie(url);
             AppContext.Logger.Info("CookieUtil", $"{location} Dump - cookieString: ");
         }
 

@@ -386,8 +386,7 @@ namespace MobiHybrid.Droid
             }
             else
             {
-                var start = AppContext.AuthManager.WebUiStartPage;
-                AppContext.Logger.Warn("No Last page", "Maybe we should load WebUiStartPage : (which would be here " + start +")");
+                AppContext.Logger.Warn("No Last page", "Maybe we should load WebUiStartPage : (which would be here " + AppContext.AuthManager.WebUiStartPage +")");
             }
             CookieSyncManager.Instance.Sync();
         }
@@ -731,9 +730,7 @@ namespace MobiHybrid.Droid
         {
             System.Console.WriteLine("Changing to Barcode");
 
-			var b = _customScannerOverlay.FindViewById<ImageButton>(Resource.Id.barcodeButton);
-
-            b.SetImageResource (Resource.Drawable.barcode_blue);
+            _customScannerOverlay.FindViewById<ImageButton>(Resource.Id.barcodeButton).SetImageResource (Resource.Drawable.barcode_blue);
             _customScannerOverlay.FindViewById<ImageButton>(Resource.Id.ocrButton).SetImageResource (Resource.Drawable.ocr_white);
             _customScannerOverlay.FindViewById<TextView>(Resource.Id.messagetext).SetText("Place box over barcode to scan", TextView.BufferType.Normal);
 
