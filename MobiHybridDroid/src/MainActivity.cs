@@ -501,7 +501,7 @@ namespace MobiHybrid.Droid
 
             // Runtime permission requests exist only from API 23; on older versions the
             // install-time grant is enough and the download goes straight ahead.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (this.CheckSelfPermission(Android.Manifest.Permission.WriteExternalStorage) != Android.Content.PM.Permission.Granted)
                 {
@@ -653,7 +653,7 @@ namespace MobiHybrid.Droid
             // Set before the permission check so a request arriving while the prompt is up is
             // dropped, and cleared again below when permission is already held.
             openScannerRequestActive = true;
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (this.CheckSelfPermission(Android.Manifest.Permission.Camera) != Android.Content.PM.Permission.Granted)
                 {
@@ -691,7 +691,7 @@ namespace MobiHybrid.Droid
             var inputMethodManager = (InputMethodManager)GetSystemService(Context.InputMethodService);
             // The soft keyboard is hidden so it does not cover the scanner controls when the
             // camera view comes up.
-            inputMethodManager.HideSoftInputFromWindow(_customScannerOverlay.WindowToken, 0);
+            inputMethodManager.HideSoftInputFromWindow(_customScannerOverlay.WindowToken, HideSoftInputFlags.None);
 
             CurrentAppMode = AppMode.Scanner;
 			

@@ -361,6 +361,7 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         Kitkat = 19,
+        M = 23,
         P = 28,
     }
 

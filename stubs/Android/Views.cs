@@ -198,9 +198,14 @@ namespace Android.Views
 
 namespace Android.Views.InputMethods
 {
+    public enum HideSoftInputFlags
+    {
+        None = 0,
+    }
+
     public class InputMethodManager : Java.Lang.Object
     {
-        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, int flags) => windowToken != null;
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => windowToken != null;
     }
 }
 
