@@ -14,7 +14,6 @@ using System;
 using Java.Lang;
 using AppContext = MobiHybrid.Shared.AppContext;
 using System.Linq;
-using MobiHybrid.Shared;
 using Android.Net;
 
 namespace MobiHybrid.Droid
@@ -155,9 +154,9 @@ namespace MobiHybrid.Droid
                 try
                 {
                     //HTTP REQUEST AND CACHE MISS
-                    var sendFrom = new HttpRequestMessage(HttpMethod.Get, url);
-                    sendFrom.Headers.Add(AppContext.NativeBridgeManager.NATIVE_VERSION_HEADER_KEY, AppContext.NativeBridgeManager.NativeVersionHeaderValue);
-                    httpResponse = HttpClient.SendAsync(sendFrom).Result;
+                    var request = new HttpRequestMessage(HttpMethod.Get, url);
+                    request.Headers.Add(AppContext.NativeBridgeManager.NATIVE_VERSION_HEADER_KEY, AppContext.NativeBridgeManager.NativeVersionHeaderValue);
+                    httpResponse = HttpClient.SendAsync(request).Result;
                     if (httpResponse == null)
                         AppContext.Logger.Error("WARNING: Got NULL response from url", url);
                     else if (httpResponse.StatusCode != System.Net.HttpStatusCode.OK)
@@ -189,9 +188,9 @@ namespace MobiHybrid.Droid
             try
             {
                 //HTTP REQUEST
-                var sendFrom = new HttpRequestMessage(HttpMethod.Get, url);
-                sendFrom.Headers.Add(AppContext.NativeBridgeManager.NATIVE_VERSION_HEADER_KEY, AppContext.NativeBridgeManager.NativeVersionHeaderValue);
-                httpResponse = HttpClient.SendAsync(sendFrom).Result;
+                var request = new HttpRequestMessage(HttpMethod.Get, url);
+                request.Headers.Add(AppContext.NativeBridgeManager.NATIVE_VERSION_HEADER_KEY, AppContext.NativeBridgeManager.NativeVersionHeaderValue);
+                httpResponse = HttpClient.SendAsync(request).Result;
                 if (httpResponse != null && httpResponse.Headers != null)
                 {
                     if (httpResponse.StatusCode != System.Net.HttpStatusCode.OK)
