@@ -8,7 +8,7 @@ using AppContext = MobiHybrid.Shared.AppContext;
 
 namespace MobiHybrid.Tests
 {
-    /// <summary>The Shared rules the jobs rest on, driven through the app as the device starts it.</summary>
+    /// <summary>The Shared rules the app rests on, driven through the app as the device starts it.</summary>
     public class SharedRulesTests
     {
         [Fact]

@@ -10,7 +10,7 @@ using AppContext = MobiHybrid.Shared.AppContext;
 
 namespace MobiHybrid.Tests
 {
-    public class PageJobTests
+    public class PageMessageTests
     {
         static string LastPage(TestApp app) => Device.Screen.Last(l => l.StartsWith("PAGE: ")).Substring("PAGE: ".Length);
 

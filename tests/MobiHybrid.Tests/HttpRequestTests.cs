@@ -8,7 +8,7 @@ using AppContext = MobiHybrid.Shared.AppContext;
 
 namespace MobiHybrid.Tests
 {
-    public class HttpJobTests
+    public class HttpRequestTests
     {
         /// <summary>Lets the 60 s web UI load timer run out now.</summary>
         static void RunOutLoadTimer() => ((System.Timers.Timer)TestApp.Timers()[TimerType.WebUiLoad]).Interval = 1;
